@@ -236,8 +236,10 @@ namespace KazuPittan {
 			if(!pos_dragged_panel.empty && pos_dragged_panel.x == px && pos_dragged_panel.y == py) {
 				return 1;
 			}
-			for(int i = 0; i < to_be_vanished.Count(); i++) {
-				if(to_be_vanished[i].contain(px, py)) {
+			// The worker replaces the list rather than clearing it, so this one stays whole.
+			List<ExpressionResult> vanishing = to_be_vanished;
+			for(int i = 0; i < vanishing.Count(); i++) {
+				if(vanishing[i].contain(px, py)) {
 					return 2;
 				}
 			}
@@ -335,7 +337,8 @@ namespace KazuPittan {
 			// Checks both the cell just left and the cell just entered, since the swap changed
 			// both rows and columns.
 			List<ExpressionResult> expr1 = checkExpression(prev);
-			expr1.AddRange(checkExpression(pos));
+			// A swap within one row or column can find the same equation from both cells; it counts once.
+			expr1.AddRange(checkExpression(pos).Where(er => !expr1.Exists(e => e.ToString() == er.ToString())));
 			// The drag is ended here so no further swaps happen while the matched tiles are shown.
 			if(expr1.Count() > 0) { // This means equation was found and these panels are marked as vanishing
 				to_be_vanished = expr1;
@@ -359,15 +362,20 @@ namespace KazuPittan {
 					View.window.Invoke(new IntString2VoidDelegate(AddPlayerPoint), new object[] { diffpoint, reason_str });
 					// Keeps the matched tiles highlighted for a second before they are removed.
 					Thread.Sleep(1000); //Watit a second
+					List<Position> vanished = new List<Position>();
 					foreach(ExpressionResult r in to_be_vanished) {
-						// Each cell is cleared and then its column falls before the next cell, so
-						// tiles above a run fall in as it is removed.
+						// Every cell is cleared before any column falls, so a cell that two
+						// equations share is cleared once and no tile that fell in is lost.
 						r.each_panel(delegate(Position p) {
 							setPanel(p, ' ');
-							fallPanel(p);
+							vanished.Add(p);
 						});
 					}
-					to_be_vanished.Clear();
+					// Each column falls from its top cleared cell down, so tiles above a run fall in.
+					foreach(Position p in vanished.Distinct().OrderBy(v => v.y)) {
+						fallPanel(p);
+					}
+					to_be_vanished = new List<ExpressionResult>();
 					View.window.Invoke(new Void2VoidDelegate(View.onPointChanged));
 					View.window.Invoke(new Void2VoidDelegate(Model.SetTargetNumber));
 					View.window.Invoke(new Void2VoidDelegate(View.redraw_panels));

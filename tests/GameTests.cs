@@ -146,6 +146,31 @@ namespace KazuPittan.Tests {
         }
 
         [Fact]
+        public void SharedCellsVanishOnceAndTilesAboveFall() {
+            Open();
+            typeof(Model).GetField("target_number", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 6);
+            // Moving １ up makes １×６ in row 6, ０＋６ in row 7 and １６－１０ down column 0, which
+            // both swapped cells find; ７ and ８ above it land at the bottom.
+            string column = "７８１６－０１";
+            for (int i = 0; i < 7; i++) Model.setPanel(0, 1 + i, column[i]);
+            Model.setPanel(1, 6, '×');
+            Model.setPanel(2, 6, '６');
+            Model.setPanel(1, 7, '＋');
+            Model.setPanel(2, 7, '６');
+            form.Controls["lbTargetNumber"].Text = "";
+
+            Mouse("OnMouseDown", 0, 7);
+            Mouse("OnMouseMove", 0, 6);
+            Pump(() => Text("lbPoints") == "9点獲得(3本の式)");
+            Pump(() => Text("lbTargetNumber") != "");
+            Assert.Equal("７    ", Row(6));
+            Assert.Equal("８    ", Row(7));
+            for (int y = 0; y < 6; y++) Assert.Equal(Model.EMPTY_ROW, Row(y));
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 300) Application.DoEvents();
+        }
+
+        [Fact]
         public void QuitEndsApplicationRun() {
             EventHandler quit = (sender, e) => {
                 foreach (Form f in Application.OpenForms) ((Button)f.Controls["button2"]).PerformClick();
