@@ -212,8 +212,8 @@ namespace KazuPittan {
 
 		public static bool pushPanel(PanelPushBehavior behav) {
 			// Refuses the push while the top row holds any tile, since shifting up would drop it
-			// off the grid.
-			if(panels[0] != EMPTY_ROW) {
+			// off the grid, and while an equation waits to vanish at the cells it was found in.
+			if(panels[0] != EMPTY_ROW || to_be_vanished.Count() > 0) {
 				return false;
 			}
 			// Shifts every row up by one, so the old top row, known to be empty, is discarded and

@@ -157,12 +157,13 @@ namespace KazuPittan.Tests {
             Model.setPanel(2, 6, '６');
             Model.setPanel(1, 7, '＋');
             Model.setPanel(2, 7, '６');
-            form.Controls["lbTargetNumber"].Text = "";
 
             Mouse("OnMouseDown", 0, 7);
             Mouse("OnMouseMove", 0, 6);
+            // A push while the tiles wait to vanish is refused but still costs its point.
+            ((Button)form.Controls["button1"]).PerformClick();
             Pump(() => Text("lbPoints") == "9点獲得(3本の式)");
-            Pump(() => Text("lbTargetNumber") != "");
+            Pump(() => Text("lbPoints") == "現在の得点: 8点");
             Assert.Equal("７    ", Row(6));
             Assert.Equal("８    ", Row(7));
             for (int y = 0; y < 6; y++) Assert.Equal(Model.EMPTY_ROW, Row(y));
