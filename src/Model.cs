@@ -364,8 +364,8 @@ namespace KazuPittan {
 					Thread.Sleep(1000); //Watit a second
 					List<Position> vanished = new List<Position>();
 					foreach(ExpressionResult r in to_be_vanished) {
-						// Every cell is cleared before any column falls, so a cell that two
-						// equations share is cleared once and no tile that fell in is lost.
+						// Every cell is cleared before any column falls, so no tile that falls into
+						// a cell that two equations share is cleared with them.
 						r.each_panel(delegate(Position p) {
 							setPanel(p, ' ');
 							vanished.Add(p);
