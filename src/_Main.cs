@@ -79,7 +79,7 @@ namespace KazuPittan {
 		//Methods
 		public void CreateDisplayedBitmap(Rectangle drawn_region) {
 			Model.Position cursor = View.Cursor2Position(drawn_region.Left, drawn_region.Top);
-			Model.Position cursor_min_bound = View.Cursor2Position(drawn_region.Right, drawn_region.Bottom);
+			Model.Position cursor_max_bound = View.Cursor2Position(drawn_region.Right, drawn_region.Bottom);
 			// A region corner off the grid clamps to the first or last cell, so a full-client
 			// repaint covers every panel.
 			if(cursor.empty) { // When margin part is in drawn_region, use outline
@@ -87,14 +87,14 @@ namespace KazuPittan {
 				cursor.x = 0;
 				cursor.y = 0;
 			}
-			if(cursor_min_bound.empty) {
-				cursor_min_bound = new Model.Position();
-				cursor_min_bound.x = Model.PANEL_NUMBER_H - 1;
-				cursor_min_bound.y = Model.PANEL_NUMBER_V - 1;
+			if(cursor_max_bound.empty) {
+				cursor_max_bound = new Model.Position();
+				cursor_max_bound.x = Model.PANEL_NUMBER_H - 1;
+				cursor_max_bound.y = Model.PANEL_NUMBER_V - 1;
 			}
 			//Then, draw panels
-			for(int i = cursor.x; i <= cursor_min_bound.x; i++) {
-				for(int j = cursor.y; j <= cursor_min_bound.y; j++) {
+			for(int i = cursor.x; i <= cursor_max_bound.x; i++) {
+				for(int j = cursor.y; j <= cursor_max_bound.y; j++) {
 					SolidBrush br;
 					switch(Model.getPanelStatus(i, j)) {
 						case 0:
