@@ -290,23 +290,23 @@ namespace KazuPittan {
 		/// </summary>
 		public static List<Position> fallPanel(int px, int py) {
 			List<Position> falled = new List<Position>();
-			if(panels[py][px] == ' ') {
+			if(panels[py][px] == EMPTY_PANEL) {
 				for(int j = py; j >= 0; j--) {
 					// The top row has nothing above it, so it becomes empty.
 					if(j == 0) {
-						panels[0] = Util.replace_char(panels[0], px, ' ');
+						panels[0] = Util.replace_char(panels[0], px, EMPTY_PANEL);
 					} else {
 						panels[j] = Util.replace_char(panels[j], px, panels[j - 1][px]);
 					}
 					falled.Add(new Position(px, j));
-					if(panels[j][px] == ' ') {
+					if(panels[j][px] == EMPTY_PANEL) {
 						break;
 					}
 				}
 			} else {
 				int new_y;
 				for(new_y = py; new_y < PANEL_NUMBER_V - 1; new_y++) {
-					if(panels[new_y + 1][px] != ' ') {
+					if(panels[new_y + 1][px] != EMPTY_PANEL) {
 						break;
 					} // now: no_panel_under
 				}
@@ -314,7 +314,7 @@ namespace KazuPittan {
 				// already rests on something.
 				if(new_y > py) { //moving is needed
 					setPanel(px, new_y, panels[py][px]);
-					setPanel(px, py, ' ');
+					setPanel(px, py, EMPTY_PANEL);
 					falled.Add(new Position(px, new_y));
 					falled.Add(new Position(px, py));
 				}
@@ -325,7 +325,7 @@ namespace KazuPittan {
 
 		public static bool startDraggingPanel(Position pos) {
 			// Dragging is blocked while an earlier equation is still waiting to vanish.
-			if(getPanel(pos) == ' ' || to_be_vanished.Count() > 0) {
+			if(getPanel(pos) == EMPTY_PANEL || to_be_vanished.Count() > 0) {
 				return false;
 			}
 			changeDraggedPanel(pos);
@@ -367,7 +367,7 @@ namespace KazuPittan {
 						// Every cell is cleared before any column falls, so no tile that falls into
 						// a cell that two equations share is cleared with them.
 						r.each_panel(delegate(Position p) {
-							setPanel(p, ' ');
+							setPanel(p, EMPTY_PANEL);
 							vanished.Add(p);
 						});
 					}
