@@ -71,7 +71,7 @@ namespace KazuPittan {
                     case FA_STATUSES.AFTER_SIGN:
                         // A sign is accepted only at the start or right after × or ÷, so "２×－３"
                         // and "÷＋４" parse while "１＋－５" throws.
-                        tokens1.Add(CalcComponent.value((short)sign * (source[i] - '０')));
+                        tokens1.Add(CalcComponent.value(sign * (source[i] - '０')));
                         // A literal starting with ０ moves to AFTER_ZERO, where a further digit
                         // throws, so "０５" is rejected but "０" alone is accepted.
                         status = source[i] == '０' ? FA_STATUSES.AFTER_ZERO : FA_STATUSES.AFTER_NONZERONUM;
